@@ -63,6 +63,7 @@ namespace PRIRORIO.DS.NetworkSolutions.CTI
 			 
 			try
 			{
+				Logging.Trace("BWConfig", "BWConfig", "Start", CtiTraceLevel.high);
 				this.m_hLineCounter = 1;
                
 

@@ -15,8 +15,9 @@ namespace PRIRORIO.DS.NetworkSolutions.CTI
         #region BwTrace
         static BWConfig lgCnfg;
         /// <summary>
-        /// Loads the configuration once per process, so later config changes are not seen until the
-        /// process restarts.
+        /// Loads the shared configuration once per process, the first time anything traces.
+        /// BWConfig's constructor traces first, so this load comes before any caller changes a
+        /// setting.
         /// </summary>
         static Logging()
         {
