@@ -582,7 +582,7 @@ namespace PRIRORIO.DS.NetworkSolutions.CTI.BWHosted
                 System.Text.Decoder d = System.Text.Encoding.UTF8.GetDecoder();
                 int charLen = d.GetChars(theSockId.dataBuffer, 0, iRx, chars, 0);
 
-                string bufferString = new string(chars); 
+                string bufferString = new string(chars, 0, charLen);
                 theSockId.sb.Append(bufferString);
                 Logging.Trace(ClassName, "OnDataReceived", string.Format("RX: {0} Chars: {1}", iRx, bufferString), CtiTraceLevel.medium);
 
