@@ -86,9 +86,10 @@ namespace PRIRORIO.DS.NetworkSolutions.CTI.Tests
         }
 
         [Fact]
-        public void ConnectRaisesConnectedAndSendWritesTheIdAsElementOrAttribute()
+        public void ConnectSendAndCloseRaiseTheirEventsAndWriteTheIdAsElementOrAttribute()
         {
             transport.OnConnected += delegate(object ti) { events.Add("connected"); };
+            transport.OnDisconnected += delegate(object ti) { events.Add("disconnected"); };
             Connect();
             Assert.Equal("connected", Next());
             Assert.True(transport.Connected);
@@ -102,6 +103,7 @@ namespace PRIRORIO.DS.NetworkSolutions.CTI.Tests
 
             transport.Close();
             Assert.False(transport.Connected);
+            Assert.Equal("disconnected", Next());
         }
 
         [Fact]

@@ -16,15 +16,14 @@ namespace PRIRORIO.DS.NetworkSolutions.CTI.BWHosted
 		callControlInfo
 	}
 
+	// The three enums below are cast from the integers that the server sends in a call update; the
+	// values are the server's own.
+
 	/// <summary>
 	/// The state of a call, from //user/call/state.
 	/// </summary>
 	public enum CallStateEnum
 	{
-		Idle = 0,
-		Alerting = 1,
-		Dialing = 2,
-		Connected = 3
 	}
 
 	/// <summary>
@@ -32,7 +31,6 @@ namespace PRIRORIO.DS.NetworkSolutions.CTI.BWHosted
 	/// </summary>
 	public enum DisconnectModeEnum
 	{
-		None = 0
 	}
 
 	/// <summary>
@@ -41,7 +39,5 @@ namespace PRIRORIO.DS.NetworkSolutions.CTI.BWHosted
 	/// </summary>
 	public enum PersonalityEnum
 	{
-		Outgoing = 0,
-		Incoming = 1
 	}
 }
