@@ -18,5 +18,18 @@ namespace PRIRORIO.DS.NetworkSolutions.CTI.Tests
             Assert.Equal("Ann", m.RemoteName);
             Assert.Equal("c1", m.CallID);
         }
+
+        [Fact]
+        public void AFailureDocumentGivesItsCauseAndATextThatIsNotXmlIsUnrecognized()
+        {
+            BWMessage failure = new BWMessage("<?xml version='1.0'?><BroadsoftDocument><command commandType='registerResponse'><commandData>"
+                + "<user><failure failureCause='bad password'/></user></commandData></command></BroadsoftDocument>");
+            Assert.Equal(MessageTypeEnum.registerResponse, failure.MessageType);
+            Assert.Equal("bad password", failure.Failure);
+
+            BWMessage junk = new BWMessage("not xml");
+            Assert.Equal(MessageTypeEnum.Unrecognized, junk.MessageType);
+            Assert.Equal("not xml", junk.RawData);
+        }
     }
 }

@@ -190,17 +190,5 @@ namespace PRIRORIO.DS.NetworkSolutions.CTI.Tests
             transport.SendData("lost\n");
             Assert.Equal("error: Client socket not connected or null", Next());
         }
-
-        [Fact]
-        public void AFailureDocumentGivesItsCauseAndATextThatIsNotXmlIsUnrecognized()
-        {
-            BWMessage failure = new BWMessage(Head + "registerResponse'><commandData><user><failure failureCause='bad password'/></user>" + Tail);
-            Assert.Equal(MessageTypeEnum.registerResponse, failure.MessageType);
-            Assert.Equal("bad password", failure.Failure);
-
-            BWMessage junk = new BWMessage("not xml");
-            Assert.Equal(MessageTypeEnum.Unrecognized, junk.MessageType);
-            Assert.Equal("not xml", junk.RawData);
-        }
     }
 }
