@@ -1,6 +1,5 @@
 using System;
 using System.Threading;
-using PRIRORIO.DS.NetworkSolutions.CTI;
 using PRIRORIO.DS.NetworkSolutions.CTI.BWHosted;
 
 namespace PRIRORIO.DS.NetworkSolutions.CTI.Example
