@@ -14,6 +14,8 @@ namespace PRIRORIO.DS.NetworkSolutions.CTI
     {
         #region BwTrace
         static BWConfig lgCnfg;
+        // One thread at a time rotates, writes and prunes the shared trace file.
+        static object traceLock = new object();
         /// <summary>
         /// Loads the shared configuration once per process, the first time anything traces.
         /// BWConfig's constructor traces first, so this load comes before any caller changes a
@@ -93,7 +95,10 @@ namespace PRIRORIO.DS.NetworkSolutions.CTI
                     sb.Append(" - ");
                     sb.Append(message);
                     // All trace files go in a CTITraceLogs folder under TraceDir.
-                    logTrace(lgCnfg.TraceDir + "\\CTITraceLogs", sb.ToString(), lgCnfg.TraceFileLimit);
+                    lock (traceLock)
+                    {
+                        logTrace(lgCnfg.TraceDir + "\\CTITraceLogs", sb.ToString(), lgCnfg.TraceFileLimit);
+                    }
                 }
             }
             catch { }

@@ -87,6 +87,16 @@ namespace PRIRORIO.DS.NetworkSolutions.CTI.Tests
         }
 
         [Fact]
+        public void LinesTracedFromManyThreadsAtOnceAreAllWritten()
+        {
+            System.Threading.Tasks.Parallel.For(0, 1000, new System.Threading.Tasks.ParallelOptions { MaxDegreeOfParallelism = 8 },
+                i => Logging.Trace("T", "F", "parallel-" + i));
+            string text = TraceText();
+            for (int i = 0; i < 1000; i++)
+                Assert.Contains("parallel-" + i + Environment.NewLine, text);
+        }
+
+        [Fact]
         public void AnErrorGoesToTheEventLogWithItsExceptionChainAndToTheTrace()
         {
             string marker = "failure-" + Guid.NewGuid().ToString("N");
