@@ -138,6 +138,29 @@ namespace PRIRORIO.DS.NetworkSolutions.CTI.Tests
         }
 
         [Fact]
+        public void ADocumentSplitOverTwoShortWritesArrivesWhole()
+        {
+            Connect();
+            server.Send(Encoding.UTF8.GetBytes(Head + "callUpdate'><commandData><user><call><remoteName>Ann"));
+            Thread.Sleep(300);
+            server.Send(Encoding.UTF8.GetBytes(" Lee</remoteName></call></user>" + Tail + "\n"));
+            BWMessage m = (BWMessage)Next();
+            Assert.Equal(MessageTypeEnum.callUpdate, m.MessageType);
+            Assert.Equal("Ann Lee", m.RemoteName);
+        }
+
+        [Fact]
+        public void DisposeClosesTheConnectionAndRaisesOnDisconnected()
+        {
+            transport.OnDisconnected += delegate(object ti) { events.Add("disconnected"); };
+            Connect();
+            transport.Dispose();
+            server.ReceiveTimeout = 10000;
+            Assert.Equal(0, server.Receive(new byte[16]));
+            Assert.Equal("disconnected", Next());
+        }
+
+        [Fact]
         public void KeepAliveRequestsAreRaisedAndSendAServerStatusRequest()
         {
             config.Keepalive = 100;
@@ -152,7 +175,7 @@ namespace PRIRORIO.DS.NetworkSolutions.CTI.Tests
         }
 
         [Fact]
-        public void AfterADropAndAFailedSendItReconnectsToTheConfiguredServer()
+        public void WhenTheServerClosesTheConnectionItReconnectsToTheConfiguredServer()
         {
             config.Host = "127.0.0.1";
             config.Port = Port;
@@ -160,22 +183,8 @@ namespace PRIRORIO.DS.NetworkSolutions.CTI.Tests
             transport.OnCommReconnect += delegate() { events.Add("reconnected"); };
             Connect();
             server.Close();
-            server = null;
-            listener.Stop();
-
-            bool failed = false;
-            for (int i = 0; i < 50 && !failed; i++)
-            {
-                try { transport.SendData("ping\n"); Thread.Sleep(100); }
-                catch (SocketException) { failed = true; }
-            }
-            Assert.True(failed);
-            Assert.StartsWith("error: SendData socket error", (string)Next());
-
-            listener = new TcpListener(IPAddress.Loopback, config.Port);
-            listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-            listener.Start();
             Assert.Equal("reconnected", Next());
+            server = listener.AcceptSocket();
             Assert.True(transport.Connected);
         }
 

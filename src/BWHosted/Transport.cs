@@ -143,8 +143,7 @@ namespace PRIRORIO.DS.NetworkSolutions.CTI.BWHosted
             public System.Net.Sockets.Socket thisSocket;
 
             /// <summary>
-            /// One receive reads at most 8192 bytes. Line 526 relies on this length to decide
-            /// whether more data is pending.
+            /// One receive reads at most 8192 bytes.
             /// </summary>
             public byte[] dataBuffer = new byte[8192];
             public StringBuilder sb = new StringBuilder();
@@ -157,6 +156,7 @@ namespace PRIRORIO.DS.NetworkSolutions.CTI.BWHosted
         {
             Logging.Trace(ClassName, "Dispose", "Start", CtiTraceLevel.low);
 
+            Close();
             m_connectionCheckTimer.Dispose();
             m_keepAliveTimer.Dispose();
         }
@@ -223,9 +223,9 @@ namespace PRIRORIO.DS.NetworkSolutions.CTI.BWHosted
                         }
 
                         IPHostEntry ipHostInfo = Dns.GetHostEntry(address);
-                        // Only the first address DNS returns is tried. The socket is IPv4-only, so
-                        // an IPv6 first entry fails to connect.
-                        IPAddress ipAddress = IPAddress.Parse(ipHostInfo.AddressList[0].ToString());
+                        // The socket is IPv4-only, so the first IPv4 address DNS returns is tried.
+                        IPAddress ipAddress = Array.Find(ipHostInfo.AddressList, a => a.AddressFamily == AddressFamily.InterNetwork)
+                            ?? ipHostInfo.AddressList[0];
                         Int32 remotePort = Convert.ToInt32(port);
                         IPEndPoint remoteEndPoint = new IPEndPoint(ipAddress, remotePort);
                         m_clientSocket.Connect(remoteEndPoint);
@@ -570,8 +570,10 @@ namespace PRIRORIO.DS.NetworkSolutions.CTI.BWHosted
                 if (iRx < 1)
                 {
                     // We expect this on restarting the broadworks server, the O/S will close the socket for us
-                    // weather we like it or not.
-                    CheckConnection(null); // Check Connection will see the socket has closed and call the dropped connection code
+                    // weather we like it or not. The socket still reports connected, so it is closed here
+                    // and Check Connection sees no socket and reconnects.
+                    Close();
+                    CheckConnection(null);
                     return;
                 }
 
@@ -587,12 +589,10 @@ namespace PRIRORIO.DS.NetworkSolutions.CTI.BWHosted
                 Logging.Trace(ClassName, "OnDataReceived", string.Format("RX: {0} Chars: {1}", iRx, bufferString), CtiTraceLevel.medium);
 
 
-                // A full 8192-byte read that does not yet end with the closing document tag means
+                // Data that does not yet end with the closing document tag, short read or full, means
                 // the message is split across reads, so the same packet and its StringBuilder are
-                // reused for the next read. A shorter read is taken as the end of the data, even
-                // if the tag is missing.
-                if ((iRx == theSockId.dataBuffer.Length) && 
-                    (theSockId.sb.ToString().EndsWith("</BroadsoftDocument>") == false))
+                // reused for the next read.
+                if (theSockId.sb.ToString().TrimEnd().EndsWith("</BroadsoftDocument>") == false)
                 {
                     Logging.Trace(ClassName, "OnDataReceived", "More to receive so go get it", CtiTraceLevel.medium);
                     theSockId.thisSocket.BeginReceive(theSockId.dataBuffer, 0, theSockId.dataBuffer.Length, SocketFlags.None, new AsyncCallback(OnDataReceived), theSockId);
@@ -637,8 +637,13 @@ namespace PRIRORIO.DS.NetworkSolutions.CTI.BWHosted
             catch (ObjectDisposedException objDisEx)
             {
                 // Receiving on a socket that Close has already disposed ends here. The
-                // disconnected event is raised without a reconnect being started.
-                m_keepAliveTimer.Change(Timeout.Infinite, Timeout.Infinite);
+                // disconnected event is raised without a reconnect being started. After Dispose the
+                // timer is gone too, and there is nothing left to stop.
+                try
+                {
+                    m_keepAliveTimer.Change(Timeout.Infinite, Timeout.Infinite);
+                }
+                catch (ObjectDisposedException) { }
 
                 Logging.LogError("OnDataReceived: Socket has been closed", objDisEx);
                 if (disconnected != null)
