@@ -128,6 +128,7 @@ namespace PRIRORIO.DS.NetworkSolutions.CTI
 				if(rk != null)
 				{
 					m_bc.DefaultAreaCode = (string)rk.GetValue("DefaultAreaCode",string.Empty);
+					rk.Close();
 				}
 			}
 			catch(Exception e)
@@ -148,9 +149,10 @@ namespace PRIRORIO.DS.NetworkSolutions.CTI
                     System.IO.Directory.CreateDirectory(CnfgFileDir);
 							
 				
-				StreamWriter w = File.CreateText(this.CnfgFileName);
-				m_xsl.Serialize(w,m_bc);
-                w.Close();
+				using (StreamWriter w = File.CreateText(this.CnfgFileName))
+				{
+					m_xsl.Serialize(w,m_bc);
+				}
                 Logging.Trace("BWConfig", "Save", "End", CtiTraceLevel.high);
 			}
 
@@ -294,6 +296,7 @@ namespace PRIRORIO.DS.NetworkSolutions.CTI
 						if(rk != null)
 						{
 							m_bc.DefaultAreaCode = (string)rk.GetValue("DefaultAreaCode",string.Empty);
+							rk.Close();
 						}
 					}
 					catch(Exception e) 

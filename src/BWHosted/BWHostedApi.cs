@@ -448,7 +448,7 @@ namespace PRIRORIO.DS.NetworkSolutions.CTI.BWHosted
 			get
 			{ 
 				string temp= GetElement("//user/call/releaseCause");
-				return (DisconnectModeEnum)(System.Convert.ToInt32(temp));
+				return (DisconnectModeEnum)(temp.Length == 0 ? 0 : System.Convert.ToInt32(temp));
 			}
 		}		
 		
@@ -465,7 +465,11 @@ namespace PRIRORIO.DS.NetworkSolutions.CTI.BWHosted
 		/// </summary>
 		public int Appearance
 		{
-			get {return System.Convert.ToInt32(GetElement("//user/call/appearance"));}
+			get
+			{
+				string temp= GetElement("//user/call/appearance");
+				return temp.Length == 0 ? 0 : System.Convert.ToInt32(temp);
+			}
 		}
 
 		/// <summary>
