@@ -131,7 +131,7 @@ namespace PRIRORIO.DS.NetworkSolutions.CTI
                 // Once the live file is over TraceFileMaxSize, it is renamed with a millisecond
                 // timestamp (for example 250101_093015.123_CTITrace.log). The StreamWriter below
                 // then starts a new CTITrace.log.
-                if(f.Length > (long)lgCnfg.TraceFileMaxSize)
+                if(f.Length > lgCnfg.TraceFileMaxSize)
                 {
                     backupName = logDir + DateTime.Now.ToString("ddMMyy_HHmmss.fff") + "_CTITrace.log";
                     f.MoveTo(backupName);
@@ -177,7 +177,7 @@ namespace PRIRORIO.DS.NetworkSolutions.CTI
 
         public void BwError(String message)
         {
-            LogEvent(message, (Exception)null, EventLogEntryType.Error);
+            LogEvent(message, null, EventLogEntryType.Error);
         }
 
         /// <summary>
@@ -185,7 +185,7 @@ namespace PRIRORIO.DS.NetworkSolutions.CTI
         /// </summary>
         public static void LogError(string message)
         {
-            LogEvent(message, (Exception)null, EventLogEntryType.Error);
+            LogEvent(message, null, EventLogEntryType.Error);
         }
 
         /// <summary>
