@@ -1,6 +1,5 @@
 using System;
 using System.Xml.Serialization;
-using PRIRORIO.DS.NetworkSolutions.CTI;
 using System.IO;
 using System.Security.Cryptography;
 using Microsoft.Win32;
@@ -17,7 +16,7 @@ namespace PRIRORIO.DS.NetworkSolutions.CTI
 		static private TelephonyConfiguration m_bc = null;
 		static private XmlSerializer m_xsl = new XmlSerializer(typeof(TelephonyConfiguration));
 		#endregion
-		#region Triple DES 
+		#region Rijndael Key and IV
 		byte[] Key = {0X00, 0X00, 0X00, 0X00, 0X00, 0X00, 0X00, 0X00, 
                          0X00, 0X00, 0X00, 0X00, 0X00, 0X00, 0X00, 0X00 };
 		byte[] IV = {0X00, 0X00, 0X00, 0X00,
@@ -489,7 +488,7 @@ namespace PRIRORIO.DS.NetworkSolutions.CTI
                     m_bc.Users = new System.Collections.ArrayList();
                  
                 m_bc.Users.Clear();
-                System.Collections.IDictionaryEnumerator e = (System.Collections.IDictionaryEnumerator)value.GetEnumerator();
+                System.Collections.IDictionaryEnumerator e = value.GetEnumerator();
 				e.Reset();
 				PRIRORIO.DS.NetworkSolutions.CTI.BWHosted.User u =null;
 				BroadsoftUser bu=null;
@@ -609,15 +608,13 @@ namespace PRIRORIO.DS.NetworkSolutions.CTI
 		}
 
 		/// <summary>
-		/// Encrypts a password file using the Rijnidael.Net class
+		/// Encrypts a password using the RijndaelManaged class
 		/// </summary>
 		/// <param name="password">clear text password</param>
 		/// <returns>Encrypted Base64Encoded Password</returns>
 		public string Encrypt(string password) 
 		{
 			byte[] bytData;
-			string ret;
-
 
 			System.Security.Cryptography.RijndaelManaged aes = new System.Security.Cryptography.RijndaelManaged();
 			aes.Key= Key;
@@ -638,8 +635,7 @@ namespace PRIRORIO.DS.NetworkSolutions.CTI
 
 			// Encrypted bytes are now stored in the msEncrypt stream.
 			bytData =  msEncrypt.ToArray();
-			ret =  Convert.ToBase64String(bytData,0,bytData.Length);
-			return ret;
+			return Convert.ToBase64String(bytData,0,bytData.Length);
 		}
 
 		/// <summary>
