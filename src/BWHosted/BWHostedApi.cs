@@ -285,14 +285,14 @@ namespace PRIRORIO.DS.NetworkSolutions.CTI.BWHosted
 				System.Xml.XmlNode n = this._xmlDoc.DocumentElement.SelectSingleNode(ElementPath);
 				if( n != null && n.InnerText.Length != 0)
 				{
-					retval = n.InnerText.ToString();
+					retval = n.InnerText;
 				}
 			}
 			catch(Exception e)
 			{
 				Logging.LogError(string.Format("Error Could not find element {0}",ElementPath),e);
 			}
-			Logging.Trace(ClassName,"GetElement",ElementPath + " = " + retval.ToString(),CtiTraceLevel.high);
+			Logging.Trace(ClassName,"GetElement",ElementPath + " = " + retval,CtiTraceLevel.high);
 			return retval;
 		}
 		
@@ -314,7 +314,7 @@ namespace PRIRORIO.DS.NetworkSolutions.CTI.BWHosted
 				if( n != null && n.InnerText.Length != 0)
 				{
 					Logging.Trace(ClassName,"GetElementOrAttribute","found " + ElementPath + "[" + AttributeName + "] as attribute",CtiTraceLevel.high);
-					retval = n.InnerText.ToString();
+					retval = n.InnerText;
 				}
 				else
 				{
@@ -322,7 +322,7 @@ namespace PRIRORIO.DS.NetworkSolutions.CTI.BWHosted
 					if( n != null && n.InnerText.Length != 0)
 					{
 						Logging.Trace(ClassName,"GetElementOrAttribute","found " + ElementPath + "/" + AttributeName + " as Node",CtiTraceLevel.high);
-						retval = n.InnerText.ToString();
+						retval = n.InnerText;
 					}
 
 				}
@@ -331,7 +331,7 @@ namespace PRIRORIO.DS.NetworkSolutions.CTI.BWHosted
 			{
 				Logging.LogError(string.Format("Error Could not find element {0}",ElementPath + "/" + AttributeName),e);
 			}
-			Logging.Trace(ClassName,"GetElementOrAttribute",ElementPath + "["+ AttributeName+ "] = " + retval.ToString(),CtiTraceLevel.high);
+			Logging.Trace(ClassName,"GetElementOrAttribute",ElementPath + "["+ AttributeName+ "] = " + retval,CtiTraceLevel.high);
 			return retval;
 
 		}
@@ -350,7 +350,7 @@ namespace PRIRORIO.DS.NetworkSolutions.CTI.BWHosted
                 
 				if( n != null && n.InnerText.Length != 0)
 				{
-					retval = n.InnerText.ToString();
+					retval = n.InnerText;
 				}
 
 			}
@@ -360,7 +360,7 @@ namespace PRIRORIO.DS.NetworkSolutions.CTI.BWHosted
 					Logging.LogError(string.Format("Error Could not find element {0}",ElementPath + "/" + AttributeName),e);
 			}
 
-			Logging.Trace(ClassName,"GetAttribute",ElementPath + "["+ AttributeName+ "] = " + retval.ToString(),CtiTraceLevel.high);
+			Logging.Trace(ClassName,"GetAttribute",ElementPath + "["+ AttributeName+ "] = " + retval,CtiTraceLevel.high);
 			return retval;
 			
 		}
