@@ -2,8 +2,6 @@ using System;
 using System.Security.Principal;
 using System.Management;
 using System.Collections;
-using System.Security;
-using System.Collections.Generic;
 using System.Threading;
 using System.Runtime.InteropServices;
 
@@ -251,12 +249,9 @@ namespace PRIRORIO.DS.NetworkSolutions.CTI.BWHosted
             WindowsIdentity newID = null;
             try
             {
-                IntPtr adminToken = new System.IntPtr(0);
-                IntPtr adminTokenDuplicate = new System.IntPtr(0);
-
                 // Initialize tokens
-                adminToken = System.IntPtr.Zero;
-                adminTokenDuplicate = System.IntPtr.Zero;
+                IntPtr adminToken = System.IntPtr.Zero;
+                IntPtr adminTokenDuplicate = System.IntPtr.Zero;
                 try
                 {
                     // Logon
@@ -267,7 +262,7 @@ namespace PRIRORIO.DS.NetworkSolutions.CTI.BWHosted
                     if (IsImpersonated)
                     {
                         // Duplicate the token
-                        bool DupToken = DuplicateToken(adminToken, 2, ref adminTokenDuplicate);
+                        bool DupToken = DuplicateToken(adminToken, (int)SECURITY_IMPERSONATION_LEVEL.SecurityImpersonation, ref adminTokenDuplicate);
                         Logging.Trace(ClassName, "ImpersonateUser", "Duplicated Token: " + DupToken, CtiTraceLevel.high);
 
                         // Check DupToken
