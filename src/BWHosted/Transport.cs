@@ -226,8 +226,7 @@ namespace PRIRORIO.DS.NetworkSolutions.CTI.BWHosted
                         // The socket is IPv4-only, so the first IPv4 address DNS returns is tried.
                         IPAddress ipAddress = Array.Find(ipHostInfo.AddressList, a => a.AddressFamily == AddressFamily.InterNetwork)
                             ?? ipHostInfo.AddressList[0];
-                        Int32 remotePort = Convert.ToInt32(port);
-                        IPEndPoint remoteEndPoint = new IPEndPoint(ipAddress, remotePort);
+                        IPEndPoint remoteEndPoint = new IPEndPoint(ipAddress, port);
                         m_clientSocket.Connect(remoteEndPoint);
                     }
                     if (m_clientSocket.Connected)
@@ -651,7 +650,7 @@ namespace PRIRORIO.DS.NetworkSolutions.CTI.BWHosted
                     disconnected(false);
                 }
             }
-            // Socket specific Exception, 10054 is the O/S closing the socket for us -probably because of a backworks restart
+            // Socket specific Exception, 10054 is the O/S closing the socket for us -probably because of a broadworks restart
             catch (SocketException socketEx)
             {
                 Logging.LogError("OnDataReceived socket error [" + socketEx.ErrorCode + "] ", socketEx);
@@ -659,7 +658,7 @@ namespace PRIRORIO.DS.NetworkSolutions.CTI.BWHosted
                 // the socket is closed and cleared, so the next CheckConnection tick sees null and
                 // reconnects. Other socket errors only log and report. For those, no new receive
                 // is posted.
-                if (socketEx.ErrorCode == 10054)
+                if (socketEx.ErrorCode == (int)SocketError.ConnectionReset)
                 {
                     m_keepAliveTimer.Change(Timeout.Infinite, Timeout.Infinite);
                     try
